@@ -19,7 +19,7 @@ static class Program
     {
         get
         {
-            string url = "https://downloads.example";
+            string url = Environment.GetEnvironmentVariable("ALBELOR_UPDATE_BASE") ?? "https://downloads.example";
             // The address always ends in exactly one slash, so callers can append file names
             // directly.
             return url.TrimEnd('/') + "/";

@@ -456,7 +456,7 @@ class SetupForm : Form
 
     void Extract(string zip, string dir)
     {
-        string root = Path.GetFullPath(dir).TrimEnd('\\') + "\\";
+        string root = Path.GetFullPath(dir).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
         using (var z = ZipFile.OpenRead(zip))
         {
             // Paketin içinde ayrı bir üst klasör var mı?
@@ -483,7 +483,7 @@ class SetupForm : Form
                     name = name.Substring(strip.Length);
                 }
                 if (name.Length == 0) continue;
-                string target = Path.GetFullPath(Path.Combine(dir, name.Replace('/', '\\')));
+                string target = Path.GetFullPath(Path.Combine(dir, name.Replace('/', Path.DirectorySeparatorChar)));
                 if (!target.StartsWith(root, StringComparison.OrdinalIgnoreCase)) continue;
                 if (name.EndsWith("/")) { Directory.CreateDirectory(target); continue; }
                 Directory.CreateDirectory(Path.GetDirectoryName(target));
