@@ -51,6 +51,7 @@ public sealed class Installer : IDisposable
         var si = new ProcessStartInfo("mono", "\"" + exe + "\" " + string.Join(" ", args)) { UseShellExecute = false };
         si.EnvironmentVariables["ALBELOR_UPDATE_BASE"] = "http://127.0.0.1:" + port + "/";
         si.EnvironmentVariables["TMPDIR"] = Tmp;
+        si.EnvironmentVariables["PATH"] = Stubs + ":" + si.EnvironmentVariables["PATH"];
         using (var p = Process.Start(si))
         {
             if (!p.WaitForExit(120000)) { p.Kill(); throw new TimeoutException(exe + " did not exit"); }
@@ -58,7 +59,8 @@ public sealed class Installer : IDisposable
         }
     }
 
-    public static string Built { get { return typeof(Program).Assembly.Location; } }
+    public static string Built { get { return new Uri(typeof(Program).Assembly.CodeBase).LocalPath; } }
+    static string Stubs { get { return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(Built), "../../../../stubs")); } }
 
     public void Dispose()
     {
