@@ -1,12 +1,17 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Threading;
+using System.Windows.Forms;
 using Microsoft.Win32;
 using Xunit;
 
 public class InstallTests : IDisposable
 {
     readonly Installer it = new Installer();
+    static readonly string Big = string.Concat(Enumerable.Range(0, 40000).Select(i => (i * 7919 % 100003).ToString("x")));
 
     public void Dispose() { it.Dispose(); }
 
@@ -14,9 +19,9 @@ public class InstallTests : IDisposable
     public void SilentInstallUnpacksCopiesAndRegisters()
     {
         it.Package("DradeRa/DradeRa.exe", "game", "DradeRa/data/info.txt", "data");
-        string dir = Path.Combine(it.Root, "Game");
+        string dir = it.Game;
 
-        Assert.Equal(0, it.Run(Installer.Built, "/auto", "/dir:\"" + dir + "\""));
+        Assert.Equal(0, it.Install());
 
         Assert.Equal("game", File.ReadAllText(Path.Combine(dir, "DradeRa.exe")));
         Assert.Equal("data", File.ReadAllText(Path.Combine(dir, "data", "info.txt")));
@@ -35,15 +40,63 @@ public class InstallTests : IDisposable
     [Fact]
     public void PartlyDownloadedPackageIsResumed()
     {
-        string big = string.Concat(Enumerable.Range(0, 40000).Select(i => (i * 7919 % 100003).ToString("x")));
-        byte[] zip = it.Package("DradeRa/DradeRa.exe", "game", "DradeRa/big.txt", big);
+        byte[] zip = it.Package("DradeRa/DradeRa.exe", "game", "DradeRa/big.txt", Big);
         string part = Path.Combine(it.Tmp, "AlbeLor");
         Directory.CreateDirectory(part);
         File.WriteAllBytes(Path.Combine(part, "DradeRa_Windows.zip"), zip.Take(zip.Length / 2).ToArray());
-        string dir = Path.Combine(it.Root, "Game");
+        string dir = it.Game;
 
-        Assert.Equal(0, it.Run(Installer.Built, "/auto", "/dir:\"" + dir + "\""));
-        Assert.Equal(big, File.ReadAllText(Path.Combine(dir, "big.txt")));
+        Assert.Equal(0, it.Install());
+        Assert.Equal(Big, File.ReadAllText(Path.Combine(dir, "big.txt")));
+    }
+
+    [Fact]
+    public void DroppedDownloadIsRetriedAndRestartedWhenRangeIsIgnored()
+    {
+        byte[] zip = it.Package("DradeRa/DradeRa.exe", "game", "DradeRa/big.txt", Big);
+        var http = new HttpListener();
+        it.Base = "http://127.0.0.1:" + Installer.FreePort() + "/";
+        http.Prefixes.Add(it.Base);
+        http.Start();
+        var ranges = new List<string>();
+        new Thread(() =>
+        {
+            try
+            {
+                while (true)
+                {
+                    var c = http.GetContext();
+                    byte[] body = c.Request.Url.AbsolutePath == "/version.txt" ? File.ReadAllBytes(Path.Combine(it.Www, "version.txt")) : zip;
+                    c.Response.ContentLength64 = body.Length;
+                    if (body == zip) ranges.Add(c.Request.Headers["Range"]);
+                    c.Response.OutputStream.Write(body, 0, body == zip && ranges.Count == 1 ? body.Length / 2 : body.Length);
+                    if (body == zip && ranges.Count == 1) c.Response.Abort(); // drop the first download half way
+                    else c.Response.Close(); // answers 200 with the whole package, whatever Range asks
+                }
+            }
+            catch (Exception) { }
+        }) { IsBackground = true }.Start();
+        string dir = it.Game;
+
+        try { Assert.Equal(0, it.Install()); }
+        finally { http.Close(); }
+        Assert.Equal(Big, File.ReadAllText(Path.Combine(dir, "big.txt")));
+        Assert.Null(ranges[0]);
+        Assert.StartsWith("bytes=", ranges[1]);
+    }
+
+    [Fact]
+    public void InstalledGameIsOfferedForRepair()
+    {
+        it.Package("DradeRa/DradeRa.exe", "game");
+        string dir = it.Game;
+        Assert.Equal(0, it.Install());
+
+        var seen = Gui.Open();
+
+        Assert.Contains(seen, c => c is Label && c.Text == "DradeRa zaten kurulu");
+        Assert.Contains(seen, c => c is TextBox && c.Text == dir);
+        Assert.Contains(seen, c => c is GameButton && c.Text == "YENİDEN KUR");
     }
 
     [Fact]
@@ -51,7 +104,7 @@ public class InstallTests : IDisposable
     {
         it.Package("DradeRa/readme.txt", "no game");
 
-        Assert.Equal(1, it.Run(Installer.Built, "/auto", "/dir:\"" + Path.Combine(it.Root, "Game") + "\""));
+        Assert.Equal(1, it.Install());
         Assert.Contains("DradeRa.exe bulunamadı", File.ReadAllText(Path.Combine(it.Tmp, "AlbeLor_error.txt")));
     }
 
@@ -59,9 +112,9 @@ public class InstallTests : IDisposable
     public void ExtractKeepsARootPackageAndSkipsEntriesThatClimbOut()
     {
         it.Package("DradeRa.exe", "game", "sub/a.txt", "a", "../escaped.txt", "x");
-        string dir = Path.Combine(it.Root, "Game");
+        string dir = it.Game;
 
-        Assert.Equal(0, it.Run(Installer.Built, "/auto", "/dir:\"" + dir + "\""));
+        Assert.Equal(0, it.Install());
         Assert.Equal("a", File.ReadAllText(Path.Combine(dir, "sub", "a.txt")));
         Assert.False(File.Exists(Path.Combine(it.Root, "escaped.txt")));
     }

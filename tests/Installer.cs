@@ -4,7 +4,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
-using System.Text;
 using System.Threading;
 
 // Test helpers: busybox httpd on loopback as the download server, packages made on the fly, and
@@ -14,17 +13,16 @@ public sealed class Installer : IDisposable
     public readonly string Root = Path.Combine(Path.GetTempPath(), "albelor-test-" + Guid.NewGuid().ToString("N"));
     public string Www { get { return Path.Combine(Root, "www"); } }
     public string Tmp { get { return Path.Combine(Root, "tmp"); } }
+    public string Game { get { return Path.Combine(Root, "Game"); } }
+    public string Base; // the download address the installer is pointed at: busybox httpd unless a test serves it
     readonly Process httpd;
-    readonly int port;
 
     public Installer()
     {
         Directory.CreateDirectory(Www);
         Directory.CreateDirectory(Tmp);
-        var l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        port = ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
+        int port = FreePort();
+        Base = "http://127.0.0.1:" + port + "/";
         httpd = Process.Start(new ProcessStartInfo("busybox", "httpd -f -p 127.0.0.1:" + port + " -h \"" + Www + "\"") { UseShellExecute = false });
         for (int i = 0; i < 50; i++)
         {
@@ -49,7 +47,7 @@ public sealed class Installer : IDisposable
     public int Run(string exe, params string[] args)
     {
         var si = new ProcessStartInfo("mono", "\"" + exe + "\" " + string.Join(" ", args)) { UseShellExecute = false };
-        si.EnvironmentVariables["ALBELOR_UPDATE_BASE"] = "http://127.0.0.1:" + port + "/";
+        si.EnvironmentVariables["ALBELOR_UPDATE_BASE"] = Base;
         si.EnvironmentVariables["TMPDIR"] = Tmp;
         si.EnvironmentVariables["PATH"] = Stubs + ":" + si.EnvironmentVariables["PATH"];
         using (var p = Process.Start(si))
@@ -57,6 +55,18 @@ public sealed class Installer : IDisposable
             if (!p.WaitForExit(120000)) { p.Kill(); throw new TimeoutException(exe + " did not exit"); }
             return p.ExitCode;
         }
+    }
+
+    // A silent install into Game, as `/auto /dir:"…"` starts it.
+    public int Install() { return Run(Built, "/auto", "/dir:\"" + Game + "\""); }
+
+    public static int FreePort()
+    {
+        var l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        return port;
     }
 
     public static string Built { get { return new Uri(typeof(Program).Assembly.CodeBase).LocalPath; } }

@@ -14,8 +14,8 @@ public class UninstallTests : IDisposable
     public void InstalledCopyRemovesTheGameThenItselfAndTheFolder()
     {
         it.Package("DradeRa/DradeRa.exe", "game", "DradeRa/data/info.txt", "data");
-        string dir = Path.Combine(it.Root, "Game");
-        Assert.Equal(0, it.Run(Installer.Built, "/auto", "/dir:\"" + dir + "\""));
+        string dir = it.Game;
+        Assert.Equal(0, it.Install());
 
         Assert.Equal(0, it.Run(Path.Combine(dir, "AlbeLor.exe"), "/uninstall", "/auto"));
 
