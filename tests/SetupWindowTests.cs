@@ -123,12 +123,13 @@ public class SetupWindowTests
     {
         var hang = new TcpListener(IPAddress.Loopback, 0); // takes connections, never answers
         hang.Start();
+        string[] dir = { "/dir:" + Path.Combine(Path.GetTempPath(), "albelor-test-" + Guid.NewGuid().ToString("N")) };
         try
         {
             Environment.SetEnvironmentVariable("ALBELOR_UPDATE_BASE", "http://127.0.0.1:" + Installer.FreePort() + "/");
             string title = null;
             bool clicked = false;
-            Gui.Run(new string[0], f =>
+            Gui.Run(dir, f =>
             {
                 if (!clicked) { Gui.Click(Gui.Button(f, "KUR")); clicked = true; }
                 if (Gui.Button(f, "TEKRAR DENE") == null) return false;
@@ -140,7 +141,7 @@ public class SetupWindowTests
             Environment.SetEnvironmentVariable("ALBELOR_UPDATE_BASE", "http://127.0.0.1:" + ((IPEndPoint)hang.LocalEndpoint).Port + "/");
             int n = 0;
             bool stayed = false;
-            var boxes = Gui.Run(new string[0], f =>
+            var boxes = Gui.Run(dir, f =>
             {
                 if (n++ == 0) Gui.Click(Gui.Button(f, "KUR"));
                 else { f.Close(); stayed |= n == 2 && f.Visible; }
@@ -153,6 +154,7 @@ public class SetupWindowTests
         {
             Environment.SetEnvironmentVariable("ALBELOR_UPDATE_BASE", null);
             hang.Stop();
+            if (Directory.Exists(dir[0].Substring(5))) Directory.Delete(dir[0].Substring(5), true);
         }
     }
 
