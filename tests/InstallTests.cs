@@ -69,8 +69,9 @@ public class InstallTests : IDisposable
                     byte[] body = c.Request.Url.AbsolutePath == "/version.txt" ? File.ReadAllBytes(Path.Combine(it.Www, "version.txt")) : zip;
                     c.Response.ContentLength64 = body.Length;
                     if (body == zip) ranges.Add(c.Request.Headers["Range"]);
-                    c.Response.OutputStream.Write(body, 0, body == zip && ranges.Count == 1 ? body.Length / 2 : body.Length);
-                    if (body == zip && ranges.Count == 1) c.Response.Abort(); // drop the first download half way
+                    bool drop = body == zip && ranges.Count == 1; // the first download stops half way
+                    c.Response.OutputStream.Write(body, 0, drop ? body.Length / 2 : body.Length);
+                    if (drop) c.Response.Abort();
                     else c.Response.Close(); // answers 200 with the whole package, whatever Range asks
                 }
             }
@@ -117,5 +118,22 @@ public class InstallTests : IDisposable
         Assert.Equal(0, it.Install());
         Assert.Equal("a", File.ReadAllText(Path.Combine(dir, "sub", "a.txt")));
         Assert.False(File.Exists(Path.Combine(it.Root, "escaped.txt")));
+    }
+
+    [Fact]
+    public void InstalledCopyRemovesTheGameThenItselfAndTheFolder()
+    {
+        it.Package("DradeRa/DradeRa.exe", "game", "DradeRa/data/info.txt", "data");
+        string dir = it.Game;
+        Assert.Equal(0, it.Install());
+
+        Assert.Equal(0, it.Run(Path.Combine(dir, "AlbeLor.exe"), "/uninstall", "/auto"));
+
+        Assert.False(File.Exists(Path.Combine(dir, "DradeRa.exe")));
+        Assert.False(File.Exists(Path.Combine(dir, "data", "info.txt")));
+        Assert.Null(Registry.CurrentUser.OpenSubKey(Program.UninstKey));
+        Assert.Null(Registry.CurrentUser.OpenSubKey(Program.ProtoKey));
+        for (int i = 0; i < 50 && Directory.Exists(dir); i++) Thread.Sleep(200);
+        Assert.False(Directory.Exists(dir));
     }
 }

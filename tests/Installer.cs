@@ -43,7 +43,7 @@ public sealed class Installer : IDisposable
         return File.ReadAllBytes(zip);
     }
 
-    // Runs a copy of AlbeLor.exe (the built one unless given) and returns its exit code.
+    // Runs the given copy of AlbeLor.exe with stubs/ on PATH and returns its exit code.
     public int Run(string exe, params string[] args)
     {
         var si = new ProcessStartInfo("mono", "\"" + exe + "\" " + string.Join(" ", args)) { UseShellExecute = false };
