@@ -234,6 +234,9 @@ class SetupForm : Form
         try { dir = Path.GetFullPath(dirBox.Text.Trim()); }
         catch { Msg("Geçerli bir klasör yolu yaz."); return; }
         if (dir.Length < 4) { Msg("Lütfen bir alt klasör seç (örneğin C:\\Oyunlar\\DradeRa)."); return; }
+        // Kaldırma kurulum klasörünü bütünüyle siler: başka dosyalar tutan bir klasöre, Gözat gibi, "DradeRa" alt klasörü açılır
+        if (Directory.Exists(dir) && Directory.GetFileSystemEntries(dir).Length > 0 && !File.Exists(Path.Combine(dir, "DradeRa.exe"))
+            && !Path.GetFileName(dir.TrimEnd(Path.DirectorySeparatorChar)).Equals("DradeRa", StringComparison.OrdinalIgnoreCase)) dir = Path.Combine(dir, "DradeRa");
         string pf = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
         string pfx = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86);
         if ((pf.Length > 0 && dir.StartsWith(pf, StringComparison.OrdinalIgnoreCase)) ||

@@ -124,7 +124,9 @@ public class InstallTests : IDisposable
     public void InstalledCopyRemovesTheGameThenItselfAndTheFolder()
     {
         it.Package("DradeRa/DradeRa.exe", "game", "DradeRa/data/info.txt", "data");
-        string dir = it.Game;
+        Directory.CreateDirectory(it.Game);
+        File.WriteAllText(Path.Combine(it.Game, "notes.txt"), "mine"); // a folder in use gets a DradeRa folder of its own
+        string dir = Path.Combine(it.Game, "DradeRa");
         Assert.Equal(0, it.Install());
 
         Assert.Equal(0, it.Run(Path.Combine(dir, "AlbeLor.exe"), "/uninstall", "/auto"));
@@ -135,5 +137,6 @@ public class InstallTests : IDisposable
         Assert.Null(Registry.CurrentUser.OpenSubKey(Program.ProtoKey));
         for (int i = 0; i < 50 && Directory.Exists(dir); i++) Thread.Sleep(200);
         Assert.False(Directory.Exists(dir));
+        Assert.Equal("mine", File.ReadAllText(Path.Combine(it.Game, "notes.txt")));
     }
 }
