@@ -147,7 +147,7 @@ class SetupForm : Form
         info.Text = existing != null
             ? "Oyunu aynı klasöre yeniden kurabilir (onarım) ya da başka bir klasör seçebilirsin. Hesabın ve ayarların silinmez."
             : "Oyunun kurulacağı klasörü seç. Oyun yaklaşık 600 MB yer kaplar; kurulum sırasında yaklaşık 250 MB indirilir.";
-        dirBox.Text = existing ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Programs", "DradeRa");
+        dirBox.Text = existing ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Programs", Program.AppName);
         ok.Text = existing != null ? "YENİDEN KUR" : "KUR";
     }
 
@@ -215,7 +215,7 @@ class SetupForm : Form
             try { d.SelectedPath = Directory.Exists(dirBox.Text) ? dirBox.Text : Path.GetDirectoryName(dirBox.Text); } catch { }
             if (d.ShowDialog(this) != DialogResult.OK) return;
             string p = d.SelectedPath;
-            if (!Path.GetFileName(p.TrimEnd('\\')).Equals("DradeRa", StringComparison.OrdinalIgnoreCase)) p = Path.Combine(p, "DradeRa");
+            if (!Path.GetFileName(p.TrimEnd('\\')).Equals(Program.AppName, StringComparison.OrdinalIgnoreCase)) p = Path.Combine(p, Program.AppName);
             dirBox.Text = p;
         }
     }
@@ -225,7 +225,7 @@ class SetupForm : Form
         if (done) // kurulum bitti: OYNA / BİTİR
         {
             if (!uninstall && cbRun.Checked && installedTo != null)
-                Launch(Path.Combine(installedTo, "DradeRa.exe"));
+                Launch(Path.Combine(installedTo, Program.ExeName));
             Close();
             return;
         }
@@ -235,8 +235,8 @@ class SetupForm : Form
         catch { Msg("Geçerli bir klasör yolu yaz."); return; }
         if (dir.Length < 4) { Msg("Lütfen bir alt klasör seç (örneğin C:\\Oyunlar\\DradeRa)."); return; }
         // Kaldırma kurulum klasörünü bütünüyle siler: başka dosyalar tutan bir klasöre, Gözat gibi, "DradeRa" alt klasörü açılır
-        if (Directory.Exists(dir) && Directory.GetFileSystemEntries(dir).Length > 0 && !File.Exists(Path.Combine(dir, "DradeRa.exe"))
-            && !Path.GetFileName(dir.TrimEnd(Path.DirectorySeparatorChar)).Equals("DradeRa", StringComparison.OrdinalIgnoreCase)) dir = Path.Combine(dir, "DradeRa");
+        if (Directory.Exists(dir) && Directory.GetFileSystemEntries(dir).Length > 0 && !File.Exists(Path.Combine(dir, Program.ExeName))
+            && !Path.GetFileName(dir.TrimEnd(Path.DirectorySeparatorChar)).Equals(Program.AppName, StringComparison.OrdinalIgnoreCase)) dir = Path.Combine(dir, Program.AppName);
         string pf = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
         string pfx = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86);
         if ((pf.Length > 0 && dir.StartsWith(pf, StringComparison.OrdinalIgnoreCase)) ||
@@ -257,7 +257,7 @@ class SetupForm : Form
             { Msg("Diskte yeterli yer yok (en az 1,2 GB boş alan gerekir, şu an " + (free / 1048576) + " MB var)."); return; }
         }
         catch { }
-        foreach (var p in Process.GetProcessesByName("DradeRa"))
+        foreach (var p in Process.GetProcessesByName(Program.AppName))
         {
             try { if (p.MainModule.FileName.StartsWith(dir, StringComparison.OrdinalIgnoreCase)) { Msg("Oyun şu an açık. Önce oyunu kapat, sonra tekrar dene."); return; } }
             catch { }
@@ -350,11 +350,11 @@ class SetupForm : Form
         Extract(zip, dir);
         if (cancelled) return;
 
-        string exe = Path.Combine(dir, "DradeRa.exe");
+        string exe = Path.Combine(dir, Program.ExeName);
         if (!File.Exists(exe)) throw new Exception("Paket beklenen dosyaları içermiyor (DradeRa.exe bulunamadı).");
 
         SetStatus("Kısayollar ve kayıtlar oluşturuluyor...", 1);
-        try { File.Copy(Application.ExecutablePath, Path.Combine(dir, "AlbeLor.exe"), true); } catch { }
+        try { File.Copy(Application.ExecutablePath, Path.Combine(dir, Program.SetupName), true); } catch { }
         Register(dir, exe, ver);
         bool desk = false, start = false;
         UI(delegate { });
@@ -363,10 +363,10 @@ class SetupForm : Form
             Shortcut(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), "DradeRa.lnk"), exe, dir, "DradeRa'ı başlat");
         if (start)
         {
-            string sm = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Programs), "DradeRa");
+            string sm = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Programs), Program.AppName);
             Directory.CreateDirectory(sm);
             Shortcut(Path.Combine(sm, "DradeRa.lnk"), exe, dir, "DradeRa'ı başlat");
-            Shortcut(Path.Combine(sm, "DradeRa'ı Kaldır.lnk"), Path.Combine(dir, "AlbeLor.exe"), dir, "DradeRa'ı kaldır", "/uninstall");
+            Shortcut(Path.Combine(sm, "DradeRa'ı Kaldır.lnk"), Path.Combine(dir, Program.SetupName), dir, "DradeRa'ı kaldır", "/uninstall");
         }
         try { File.Delete(zip); } catch { }
 
@@ -466,13 +466,13 @@ class SetupForm : Form
             string strip = "";
             bool direct = false;
             foreach (var e in z.Entries)
-                if (e.FullName.Replace('\\', '/').Equals("DradeRa.exe", StringComparison.OrdinalIgnoreCase)) direct = true;
+                if (e.FullName.Replace('\\', '/').Equals(Program.ExeName, StringComparison.OrdinalIgnoreCase)) direct = true;
             if (!direct)
                 foreach (var e in z.Entries)
                 {
                     string n = e.FullName.Replace('\\', '/');
-                    if (n.EndsWith("/DradeRa.exe", StringComparison.OrdinalIgnoreCase) && n.Split('/').Length == 2)
-                    { strip = n.Substring(0, n.Length - "DradeRa.exe".Length); break; }
+                    if (n.EndsWith("/" + Program.ExeName, StringComparison.OrdinalIgnoreCase) && n.Split('/').Length == 2)
+                    { strip = n.Substring(0, n.Length - Program.ExeName.Length); break; }
                 }
             int total = z.Entries.Count, done = 0;
             foreach (var e in z.Entries)
@@ -506,7 +506,7 @@ class SetupForm : Form
     {
         long kb = 0;
         try { foreach (var f in Directory.GetFiles(dir, "*", SearchOption.AllDirectories)) kb += new FileInfo(f).Length / 1024; } catch { }
-        using (var k = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\DradeRa"))
+        using (var k = Registry.CurrentUser.CreateSubKey(Program.UninstKey))
         {
             k.SetValue("DisplayName", "DradeRa");
             k.SetValue("DisplayIcon", exe);
@@ -516,13 +516,13 @@ class SetupForm : Form
             k.SetValue("InstallLocation", dir);
             int v;
             k.SetValue("DisplayVersion", ver.Length > 0 && int.TryParse(ver, out v) ? (v / 100.0).ToString("0.00", CultureInfo.InvariantCulture) : ver);
-            k.SetValue("UninstallString", "\"" + Path.Combine(dir, "AlbeLor.exe") + "\" /uninstall");
+            k.SetValue("UninstallString", "\"" + Path.Combine(dir, Program.SetupName) + "\" /uninstall");
             k.SetValue("NoModify", 1, RegistryValueKind.DWord);
             k.SetValue("NoRepair", 1, RegistryValueKind.DWord);
             k.SetValue("EstimatedSize", (int)Math.Min(int.MaxValue, kb), RegistryValueKind.DWord);
             k.SetValue("InstallDate", DateTime.Now.ToString("yyyyMMdd"));
         }
-        using (var k = Registry.CurrentUser.CreateSubKey(@"Software\Classes\dradera"))
+        using (var k = Registry.CurrentUser.CreateSubKey(Program.ProtoKey))
         {
             k.SetValue("", "URL:DradeRa");
             k.SetValue("URL Protocol", "");
@@ -561,12 +561,12 @@ class SetupForm : Form
     {
         string dir = Program.InstalledDir() ?? Path.GetDirectoryName(Application.ExecutablePath);
         UI(delegate { title.Text = "DradeRa kaldırılıyor..."; });
-        foreach (var p in Process.GetProcessesByName("DradeRa"))
+        foreach (var p in Process.GetProcessesByName(Program.AppName))
         {
             try { if (p.MainModule.FileName.StartsWith(dir, StringComparison.OrdinalIgnoreCase)) throw new Exception("Oyun şu an açık. Önce oyunu kapat."); }
             catch (System.ComponentModel.Win32Exception) { }
         }
-        if (!File.Exists(Path.Combine(dir, "DradeRa.exe")) && !File.Exists(Path.Combine(dir, "AlbeLor.exe")))
+        if (!File.Exists(Path.Combine(dir, Program.ExeName)) && !File.Exists(Path.Combine(dir, Program.SetupName)))
             throw new Exception("Kurulu DradeRa bulunamadı.");
 
         string self = Path.GetFullPath(Application.ExecutablePath);
@@ -582,9 +582,9 @@ class SetupForm : Form
             }
         }
         try { File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), "DradeRa.lnk")); } catch { }
-        try { Directory.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Programs), "DradeRa"), true); } catch { }
-        try { Registry.CurrentUser.DeleteSubKeyTree(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\DradeRa", false); } catch { }
-        try { Registry.CurrentUser.DeleteSubKeyTree(@"Software\Classes\dradera", false); } catch { }
+        try { Directory.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Programs), Program.AppName), true); } catch { }
+        try { Registry.CurrentUser.DeleteSubKeyTree(Program.UninstKey, false); } catch { }
+        try { Registry.CurrentUser.DeleteSubKeyTree(Program.ProtoKey, false); } catch { }
         // Kendimiz (bu kurucu) + boş klasör: biz çıkınca CMD çalışanı silsin
         try
         {
