@@ -357,7 +357,6 @@ class SetupForm : Form
         try { File.Copy(Application.ExecutablePath, Path.Combine(dir, Program.SetupName), true); } catch { }
         Register(dir, exe, ver);
         bool desk = false, start = false;
-        UI(delegate { });
         Invoke((Action)(delegate { desk = cbDesktop.Checked; start = cbStart.Checked; }));
         if (desk)
             Shortcut(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), "DradeRa.lnk"), exe, dir, "DradeRa'ı başlat");
